@@ -54,11 +54,9 @@ namespace GSGraphCL
             try {
                 using (FileStream GraphReadStream = File.OpenRead(GraphFile))
                 {
-                    // A failed restore returns without Environment.Exit, so the process ends with
-                    // exit code zero, unlike the other failure paths.
                     if (ExecutionGraphSerializer.Restore(GraphReadStream, GraphObj) == false) {
                         GlobalGraphOutput.AppendError($"Error reading graph from {GraphFile}");
-                        return;
+                        Environment.Exit(-1);
                     }
                     Evaluator = new ExecutionGraphEvaluator(GraphObj);
                     GlobalGraphOutput.AppendLog($"Loaded Graph from {GraphFile}");
